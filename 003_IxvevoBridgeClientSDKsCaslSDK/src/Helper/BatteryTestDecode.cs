@@ -5,6 +5,28 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
     public partial class BatteryTestDecode
     {
         /// <summary>
+        /// Plain field holder for one battery entry; every field starts as null or zero until the
+        /// caller sets it.
+        /// </summary>
+        public struct SYSDIAGBATTERIESTYPE
+        {
+            public string ManufacturerName;
+            public string SystemID;
+            public ushort Type;
+
+            public SYSDIAGBATTERIESTYPE(string manufacturerName, ushort type) : this(manufacturerName, null, type)
+            {
+            }
+
+            public SYSDIAGBATTERIESTYPE(string manufacturerName, string systemId, ushort type)
+            {
+                ManufacturerName = manufacturerName;
+                SystemID = systemId;
+                Type = type;
+            }
+        }
+
+        /// <summary>
         /// Only the NNN- form uses this check, which is why suppliers A–C exist for that form
         /// alone.
         /// </summary>

@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using System.Xml;
 using System.Reflection;
 using Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands;
-using Ixvevo.Bridge.Client.SDKs.CaslSDK.VASDK;
 using log4net;
 
 

@@ -1,0 +1,9 @@
+using System;
+
+namespace PCMDataCollector.Common.TimeServices
+{
+    public class DateTimeProvider : IDateTimeProvider
+    {
+        public DateTime Now => DateTime.Now;
+    }
+}
