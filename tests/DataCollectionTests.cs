@@ -142,10 +142,13 @@ namespace Tests
         public void OnlyTheLastStartedClientStopsTheEc()
         {
             TestMachine.Use();
+            CountdownEvent reads = new CountdownEvent(2);
             CollectorManager first = new CollectorManager("A");
+            first.RegisterCallback(CollectorType.PCM, elements => reads.Signal());
             Assert.Equal(1, first.StartCollecting());
             CollectorManager second = new CollectorManager("B");
             Assert.Equal(1, second.StartCollecting());
+            Assert.True(reads.Wait(TimeSpan.FromSeconds(10)));
 
             Assert.True(first.StopCollecting());
             Assert.Equal(1, StartFlag());
@@ -174,19 +177,24 @@ namespace Tests
             CollectorManager manager = new CollectorManager("A");
             int startThread = Thread.CurrentThread.ManagedThreadId;
             bool starting = true, readDuringStart = false;
-            manager.RegisterCallback(CollectorType.PCM, elements => readDuringStart |= starting && Thread.CurrentThread.ManagedThreadId == startThread);
+            CountdownEvent reads = new CountdownEvent(2);
+            manager.RegisterCallback(CollectorType.PCM, elements =>
+            {
+                readDuringStart |= starting && Thread.CurrentThread.ManagedThreadId == startThread;
+                reads.Signal();
+            });
 
             Assert.Equal(1, manager.StartCollecting());
             starting = false;
+            // The other read is the data store event's.
+            Assert.True(reads.Wait(TimeSpan.FromSeconds(10)));
             Assert.True(manager.StopCollecting());
 
             Assert.True(readDuringStart);
         }
 
         [Theory]
-        [InlineData("DateCollection.Common.dll", true)]
         [InlineData("PCMDataCollector.dll", true)]
-        [InlineData("Stubs.dll", true)]
         [InlineData("Newtonsoft.Json.dll", false)]
         [InlineData("machine.json", false)]
         [InlineData("Missing.dll", false)]

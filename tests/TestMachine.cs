@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Threading;
 using DateCollection.Common;
 using Newtonsoft.Json.Linq;
 using Xunit;
@@ -30,9 +31,19 @@ namespace Tests
             File.WriteAllText(path, machine.ToString());
             Environment.SetEnvironmentVariable("STUB_MACHINE", path);
 
-            if (Directory.Exists(FileUtil.DataFolder))
+            // A data store read of an earlier test may still be writing to the data folder; it
+            // holds CollectorManager's data store mutex until it is done.
+            using (Mutex dataStoreQuery = new Mutex(false, "IxvevoTelemetryDataStoreQuery"))
             {
-                Directory.Delete(FileUtil.DataFolder, true);
+                bool owned = dataStoreQuery.WaitOne(TimeSpan.FromSeconds(10));
+                if (Directory.Exists(FileUtil.DataFolder))
+                {
+                    Directory.Delete(FileUtil.DataFolder, true);
+                }
+                if (owned)
+                {
+                    dataStoreQuery.ReleaseMutex();
+                }
             }
             return path;
         }

@@ -4,6 +4,7 @@ using System.Threading;
 using DataCollectionManager;
 using DateCollection.Common;
 using PCMDataCollector;
+using PCMDataCollector.Common.Enums;
 using PCMDataCollector.Common.Models;
 
 namespace DataCollectionExample
@@ -26,7 +27,7 @@ namespace DataCollectionExample
             {
                 foreach (PcmDataElement sample in elements)
                 {
-                    Console.WriteLine("Callback sample: " + sample.SampleTime + ", power state " + sample.PowerState + ", " + sample.Power + " mW");
+                    Console.WriteLine("Callback sample: " + sample.SampleTime + ", " + (PowerState)sample.PowerState + ", " + sample.Power + " mW");
                 }
                 callbackRan.Set();
             });
