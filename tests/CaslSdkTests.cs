@@ -13,6 +13,12 @@ namespace Tests
 {
     public class CaslSdkTests
     {
+        private static void SetBatteryBytes(JObject machine, int offset, string bytes)
+        {
+            string battery = (string)machine["bios"]["1:7"];
+            machine["bios"]["1:7"] = battery.Substring(0, offset * 3) + bytes + battery.Substring(offset * 3 + bytes.Length);
+        }
+
         [Fact]
         public void PlatformReadsManufacturerAndModelFromTheSmbiosTable()
         {
@@ -149,6 +155,85 @@ namespace Tests
             Assert.True(new Diagnostics().GetBatteryTest(0, ref results, ref properties, ref variables, false));
 
             Assert.Equal(new ushort[] { 144, 144, 255 }, new[] { results.uiOverallTestResult, results.uiLogicTestResult, results.uiChargeTestResult });
+        }
+
+        [Fact]
+        public void BatteryWithoutFullChargeCapacityIsJudgedVeryWeak()
+        {
+            TestMachine.Use(change: machine => SetBatteryBytes(machine, 2, "00 00"));
+            HPBatteryResults results = new HPBatteryResults();
+            HPBatteryProperties properties = new HPBatteryProperties();
+            HPBatteryVariables variables = new HPBatteryVariables();
+
+            Assert.True(new Diagnostics().GetBatteryTest(0, ref results, ref properties, ref variables, false));
+
+            Assert.Equal(0, variables.ChargeCapacity);
+            Assert.Equal(112, results.uiOverallTestResult);
+        }
+
+        [Theory]
+        [InlineData("38 53 53 59 00", "38 41 33 45", 9)]
+        [InlineData("35 44 35 44 00", "39 33 39 39", 1)]
+        public void CalibrationTypeOfACodeWithLettersComesFromTheTables(string manufacturer, string systemId, int calibrationType)
+        {
+            TestMachine.Use(change: machine =>
+            {
+                SetBatteryBytes(machine, 44, manufacturer);
+                machine["smbios"][2] = ((string)machine["smbios"][2]).Replace("38 41 33 45", systemId);
+            });
+            HPBatteryResults results = new HPBatteryResults();
+            HPBatteryProperties properties = new HPBatteryProperties();
+            HPBatteryVariables variables = new HPBatteryVariables();
+
+            Assert.True(new Diagnostics().GetBatteryTest(0, ref results, ref properties, ref variables, false));
+
+            Assert.Equal(calibrationType, variables.CalibrationType);
+        }
+
+        [Fact]
+        public void ExcludedSupplierIsNotCheckedForDeepDischarge()
+        {
+            // "312-3" is an STL pack, and its first cell reads 2500 mV.
+            TestMachine.Use(change: machine =>
+            {
+                SetBatteryBytes(machine, 48, "33");
+                SetBatteryBytes(machine, 20, "C4 09");
+            });
+            HPBatteryResults results = new HPBatteryResults();
+            HPBatteryProperties properties = new HPBatteryProperties();
+            HPBatteryVariables variables = new HPBatteryVariables();
+
+            Assert.True(new Diagnostics().GetBatteryTest(0, ref results, ref properties, ref variables, false));
+
+            Assert.Equal("312-3", properties.Manufacturer);
+            Assert.False(variables.DeepDischarge);
+        }
+
+        [Fact]
+        public void BinaryBitValueIsTheBitItself()
+        {
+            Assert.Equal(new[] { 0, 1, 1, 0 }, Enumerable.Range(0, 4).Select(position => CaslSdkHelper.GetBinaryBitValue(6, position)));
+        }
+
+        [Fact]
+        public void ChargingInfoXmlFillsTheBufferAndReportsSuccess()
+        {
+            byte[] buffer = new byte[128];
+
+            Assert.True(CaslSdkHelper.ConvertChargingInfoXmlToDataArray("<Root><Input><Command><SetMaxCapacity>True</SetMaxCapacity></Command>" +
+                "<Data><MaxCapacity>80</MaxCapacity><MinCapacity>30</MinCapacity><FastCharge>1</FastCharge></Data></Input></Root>", buffer));
+
+            Assert.Equal(new byte[] { 1, 80, 30, 1 }, buffer.Take(4));
+        }
+
+        [Fact]
+        public void ScheduleConvertersReportAnInvalidSpanThatAValidOneFollows()
+        {
+            string schedule = "<Root><Output><Data><Monday><Timespan><Start1>25:00</Start1><Stop1>26:00</Stop1>" +
+                "<Start2>08:00</Start2><Stop2>09:00</Stop2></Timespan></Monday></Data></Output></Root>";
+
+            Assert.False(CaslSdkHelper.ConvertIntelligentHibernateTimesXmlToDataArray(schedule, new byte[128]));
+            Assert.False(CaslSdkHelper.ConvertIntelligentChargeSchedulerXmlToDataArray(schedule, new byte[128]));
         }
 
         [Theory]

@@ -161,6 +161,28 @@ namespace Tests
         }
 
         [Fact]
+        public void DataStoreReadReleasesItsMutexWhenTheCallbackThrows()
+        {
+            TestMachine.Use();
+            CollectorManager manager = new CollectorManager("A");
+            ManualResetEventSlim callbackRan = new ManualResetEventSlim();
+            manager.RegisterCallback(CollectorType.PCM, elements =>
+            {
+                callbackRan.Set();
+                throw new InvalidOperationException();
+            });
+
+            Assert.Equal(1, manager.StartCollecting());
+            Assert.True(callbackRan.Wait(TimeSpan.FromSeconds(10)));
+            using (Mutex dataStoreQuery = new Mutex(false, "IxvevoTelemetryDataStoreQuery"))
+            {
+                Assert.True(dataStoreQuery.WaitOne(TimeSpan.FromSeconds(5)));
+                dataStoreQuery.ReleaseMutex();
+            }
+            Assert.True(manager.StopCollecting());
+        }
+
+        [Fact]
         public void ParsingSkipsShortAndFlagRecordsAndStopsAtTheEndMarker()
         {
             TestMachine.Use("data-store-records");

@@ -220,9 +220,8 @@ namespace DataCollectionManager
             {
                 if (!File.Exists(MessageResource.carbonSupportedIndictorFilePath))
                 {
-                    // The handle returned by File.Create is not closed here; the file only acts as
-                    // a marker that the carbon check ran.
-                    File.Create(MessageResource.carbonSupportedIndictorFilePath);
+                    // The file only acts as a marker that the carbon check ran.
+                    File.Create(MessageResource.carbonSupportedIndictorFilePath).Dispose();
 
                     //remove legacy file, create it again later after readSupportedCollectorByWmi()
                     File.Delete(MessageResource.supportedListFilePath);
@@ -574,25 +573,31 @@ namespace DataCollectionManager
                         Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.FailToGetMutex);
                         return 0;
                     }
-                    Logger.Instance.WriteLog(ErrorLevel.INFORMATION, MessageResource.FileValiationSucceed);
-
-                    //start to collect data
-                    bool ret = StartCollectors();
-                    if (ret)
+                    bool ret;
+                    try
                     {
-                        //keep event context and batter event context
-                        createPipeServerForDataQuery();
-                        ConnectEventHandlersforBatteryEvent();
-                        Logger.Instance.WriteLog(ErrorLevel.INFORMATION, MessageResource.StartCollectDataFinished);
-                    }
-                    else
-                    {
-                        // previously start collection and enc failed
-                        ExecuteECStop();
-                        Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.StartCollectDataFailed);
-                    }
+                        Logger.Instance.WriteLog(ErrorLevel.INFORMATION, MessageResource.FileValiationSucceed);
 
-                    mutexCollect.ReleaseMutex();
+                        //start to collect data
+                        ret = StartCollectors();
+                        if (ret)
+                        {
+                            //keep event context and batter event context
+                            createPipeServerForDataQuery();
+                            ConnectEventHandlersforBatteryEvent();
+                            Logger.Instance.WriteLog(ErrorLevel.INFORMATION, MessageResource.StartCollectDataFinished);
+                        }
+                        else
+                        {
+                            // previously start collection and enc failed
+                            ExecuteECStop();
+                            Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.StartCollectDataFailed);
+                        }
+                    }
+                    finally
+                    {
+                        mutexCollect.ReleaseMutex();
+                    }
                     Logger.Instance.WriteLog(ErrorLevel.INFORMATION, MessageResource.ReleaseMutexDone);
 
                     // The alive timer starts whether or not the start succeeded.
@@ -661,19 +666,24 @@ namespace DataCollectionManager
                         return false;
                     }
 
-                    // stop collect data
-                    bool ret = ExecuteECStop();
-                    if (ret)
+                    try
                     {
-                        Logger.Instance.WriteLog(ErrorLevel.INFORMATION, MessageResource.StopCollectDataSucceed);
+                        // stop collect data
+                        bool ret = ExecuteECStop();
+                        if (ret)
+                        {
+                            Logger.Instance.WriteLog(ErrorLevel.INFORMATION, MessageResource.StopCollectDataSucceed);
+                        }
+                        else
+                        {
+                            Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.StopCollectDataFailed);
+                        }
+                        return ret;
                     }
-                    else
+                    finally
                     {
-                        Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.StopCollectDataFailed);
+                        mutexCollect.ReleaseMutex();
                     }
-
-                    mutexCollect.ReleaseMutex();
-                    return ret;
                 }
             }
             catch (Exception ex)
@@ -1162,6 +1172,8 @@ namespace DataCollectionManager
                 }
                 catch (Exception ex)
                 {
+                    // Every exception here comes after the wait, so the mutex is held.
+                    myMutex.ReleaseMutex();
                     Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.BIOSQueryOverallException + ex.Message + MessageResource.ExceptionDetail + ex.StackTrace);
                 }
             }

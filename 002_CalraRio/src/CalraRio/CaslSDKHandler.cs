@@ -1023,6 +1023,7 @@ namespace CalraRio
                 // 1 is stored as 0, the NONE adjustment.
                 int nState = 0;
                 int nAdjustment = 0;
+                bool bAllConverted = true;
 
                 // extract only the Data portion of the xml string
                 XmlDocument doc = new XmlDocument();
@@ -1048,15 +1049,15 @@ namespace CalraRio
                                     switch (subNode.Name.Trim().ToUpper())
                                     {
                                         case "STATE":
-                                            // Each recognised State or Adjustment element
-                                            // overwrites bRetValue, so success is decided by
-                                            // whichever of them is converted last. A valid State
-                                            // followed by an unrecognised Adjustment ends as
-                                            // false, and then nothing is stored in the array.
+                                            // Any State or Adjustment element that does not
+                                            // convert makes the result false, whatever follows
+                                            // it, and then nothing is stored in the array.
                                             bRetValue = ConvertPrivacyPanelStateToInt(subNode.InnerText, ref nState);
+                                            bAllConverted &= bRetValue;
                                             break;
                                         case "ADJUSTMENT":
                                             bRetValue = ConvertPrivacyPanelAdjustmentToInt(subNode.InnerText, ref nAdjustment);
+                                            bAllConverted &= bRetValue;
                                             break;
                                         default:
                                             break;
@@ -1068,6 +1069,7 @@ namespace CalraRio
                 }
 
                 // Store the final xml data
+                bRetValue &= bAllConverted;
                 if (bRetValue == true)
                 {
                     // Masking keeps the low byte. Every code the two converters produce lies in

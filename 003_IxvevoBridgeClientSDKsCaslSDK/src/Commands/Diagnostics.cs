@@ -1548,16 +1548,17 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                     BatteryTestWriteLog("SerialNumber: " + BatteryProperties.SerialNumber + "\n");
                     BatteryTestWriteLog("CTLabel: " + BatteryProperties.CTLabel + "\n");
 
-                    // FullChargeCapacity is used as a divisor here, and nothing before this line
-                    // checks it for zero. A zero value throws, and the outer catch then returns
-                    // false. As an example, 3000 remaining of 4000 full gives 75%.
-                    BatteryTestWriteLog("Current Battery Charge Percentage: " + ((batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity).ToString() + "%\n");
+                    // FullChargeCapacity is the divisor of every charge percentage below. A battery
+                    // that reports none, such as an empty slot, counts as 0%. As an example, 3000
+                    // remaining of 4000 full gives 75%.
+                    int chargePercentage = batInfoStruct.FullChargeCapacity == 0 ? 0 : (batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity;
+                    BatteryTestWriteLog("Current Battery Charge Percentage: " + chargePercentage.ToString() + "%\n");
 
                     // If the battery is present, set test to some defaults that we can then update later:
                     if (batData.Present)
                     {
                         batData.WarrantyLength = batDecode.GetBatteryWarrantyLength(batData.Manufacturer);
-                        batData.CalibrationType = batDecode.GetBatteryCalibrationType(batData.Manufacturer);
+                        batData.CalibrationType = batDecode.GetBatteryCalibrationType(batData.Manufacturer, SystemID);
 
                         batData.DesignCycleCount = batDecode.GetBatteryDesignCycleCount(batData.Manufacturer);
 
@@ -1601,7 +1602,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                         batData.FullCharge = false;
                         // Integer division means only exactly 100% counts as full. For example,
                         // 3990 of 4000 gives 99, which is not above 99.
-                        if (((batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity) > 99) // 99 %
+                        if (chargePercentage > 99) // 99 %
                         {
                             batData.FullCharge = true;
                         }
@@ -1616,7 +1617,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                             (batData.BatteryCharge == true) &&
                             (batData.ChargeTempOk == true) &&
                             (batData.FullChargeStatus == false) &&
-                            (((batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity) < 90) &&
+                            (chargePercentage < 90) &&
                             (powerSourceOK == true) &&
                             (batData.DeepDischarge == false) &&
                             (batData.LowVoltageDisable == false) &&
@@ -1635,7 +1636,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                                 {
                                     if (BatteryVariables.BatteryCareFunctionSetting == 50 &&
                                         batInfoStruct.Current == 0 &&
-                                        (((batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity) >= 46))
+                                        (chargePercentage >= 46))
 
                                     {
                                         batData.ChargeTest = false;
@@ -1644,7 +1645,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
 
                                     else if (BatteryVariables.BatteryCareFunctionSetting == 80 &&
                                              batInfoStruct.Current == 0 &&
-                                             (((batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity) >= 76))
+                                             (chargePercentage >= 76))
                                     {
                                         batData.ChargeTest = false;
                                         BatteryTestWriteLog("Will not check battery charging because the Current is 0 and battery is greater than or equal to the 76%~80% range. Battery Care Function is enabled to 80%.\n");
@@ -1659,7 +1660,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                                 {
                                     if (BatteryVariables.BatteryHealthManagerSetting == ((int)HP_BAT_HEALTH_MAN_OPTIONS.HP_BAT_HEALTH_MAN_OPTIONS_BAT_HP_MAN) &&
                                         batInfoStruct.Current == 0 &&
-                                        (((batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity) >= 75))
+                                        (chargePercentage >= 75))
 
                                     {
                                         batData.ChargeTest = false;
@@ -1668,14 +1669,14 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
 
                                     else if (BatteryVariables.BatteryHealthManagerSetting == ((int)HP_BAT_HEALTH_MAN_OPTIONS.HP_BAT_HEALTH_MAN_OPTIONS_BAT_MAX_HEALTH) &&
                                              batInfoStruct.Current == 0 &&
-                                             (((batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity) >= 75))
+                                             (chargePercentage >= 75))
                                     {
                                         batData.ChargeTest = false;
                                         BatteryTestWriteLog("Will not check battery charging because the Current is 0 and battery is greater than or equal to the 75%~80% range. Battery Health Management is enabled to \"" + BatteryVariables.BatteryHealthManagerStr + "\".\n");
                                     }
                                     else if (BatteryVariables.BatteryHealthManagerSetting == ((int)HP_BAT_HEALTH_MAN_OPTIONS.HP_BAT_HEALTH_MAN_OPTIONS_BAT_MINIMIZE_BATT_HEALTH) &&
                                              batInfoStruct.Current == 0 &&
-                                             (((batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity) >= 80))
+                                             (chargePercentage >= 80))
                                     {
                                         batData.ChargeTest = false;
                                         BatteryTestWriteLog("Will not check battery charging because the Current is 0 and battery is greater than or equal to the 80%~100% range. Battery Health Management is enabled to \"" + BatteryVariables.BatteryHealthManagerStr + "\".\n");
@@ -1716,7 +1717,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                                 BatteryTestWriteLog("Will not check battery charging since the FullChargeStatus variable is TRUE\n");
                             }
 
-                            else if (((batData.RemainingCapacity * 100) / batInfoStruct.FullChargeCapacity) >= 90)
+                            else if (chargePercentage >= 90)
                             {
                                 BatteryTestWriteLog("Will not check battery charging since the remaining capacity is bigger than 90%\n");
                             }

@@ -189,11 +189,11 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
         }
 
         /// <summary>
-        /// The calibration type is the second digit in all three digit forms. In the leading-digit
-        /// form that character may not be a digit, and the subtraction then yields an unrelated
-        /// number.
+        /// The calibration type is the second digit in all three digit forms. Other codes are
+        /// looked up by name alone, then by name together with the system ID (the SMBIOS
+        /// baseboard product) of the machine.
         /// </summary>
-        public ushort GetBatteryCalibrationType(string pManufacturer)
+        public ushort GetBatteryCalibrationType(string pManufacturer, string pSystemID)
         {
             ushort pCalibrationType = 4; // Default calibration type
 
@@ -209,8 +209,9 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
                 return (pCalibrationType);
             }
 
-            // A leading '0' skips this form, so codes like "0BF2" reach the table lookups.
-            if (Char.IsDigit(pManufacturer, 0) && pManufacturer[0] != '0')
+            // A leading '0' skips this form, so codes like "0BF2" reach the table lookups, and so
+            // do codes like "8SSY" whose second character is not a digit.
+            if (Char.IsDigit(pManufacturer, 0) && pManufacturer[0] != '0' && Char.IsDigit(pManufacturer, 1))
             {
                 pCalibrationType = (ushort)(pManufacturer[1] - '0');
                 return (pCalibrationType);
@@ -232,7 +233,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
             // Next, try full match with ProductID
             foreach (SYSDIAGBATTERIESTYPE type_check in SysDiagsBatteriesType)
             {
-                if (string.Equals(pManufacturer, type_check.ManufacturerName, StringComparison.CurrentCultureIgnoreCase) && string.Equals(pManufacturer, type_check.SystemID, StringComparison.CurrentCultureIgnoreCase))
+                if (string.Equals(pManufacturer, type_check.ManufacturerName, StringComparison.CurrentCultureIgnoreCase) && string.Equals(pSystemID, type_check.SystemID, StringComparison.CurrentCultureIgnoreCase))
                 {
                     pCalibrationType = type_check.Type;
                     return (pCalibrationType);
@@ -369,7 +370,8 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
         /// <summary>
         /// Returns without touching either flag if the supplier is unknown or no date is found.
         /// Otherwise flags are only ever set to true, never cleared, so values already true on
-        /// entry stay true.
+        /// entry stay true. Suppliers that are not checked, and older packs with bands of their
+        /// own, return before the general checks.
         /// </summary>
         public void BatteryCheckDeepDischargeAndLowVoltage(ref BatteryData BatteryData, ref BatteryFunctionalTest.BatteryInfo BatteryInfo)
         {
@@ -391,12 +393,14 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
             if (PackSupplier == PACK_SUPPLIER.PACK_SUPPLIER_SONY || PackSupplier == PACK_SUPPLIER.PACK_SUPPLIER_STL || PackSupplier == PACK_SUPPLIER.PACK_SUPPLIER_CELXPERT)
             {
                 BatteryTestWriteLog("Do not check for Deep Discharge or Low Voltage. Battery Pack Supplier Index is " + PackSupplier.ToString() + "\n");
+                return;
             }
             else if (PackSupplier == PACK_SUPPLIER.PACK_SUPPLIER_SAMSUNG || PackSupplier == PACK_SUPPLIER.PACK_SUPPLIER_LGC)
             {
                 if (Year < 2018)
                 {
                     BatteryTestWriteLog("Do not check for Deep Discharge or Low Voltage. Battery Pack Supplier is " + PackSupplier.ToString() + "Date : " + Month.ToString() + "/" + Day.ToString() + "/" + Year.ToString() + "\n");
+                    return;
                 }
             }
             else if (PackSupplier == PACK_SUPPLIER.PACK_SUPPLIER_DYNAPACK)
@@ -404,8 +408,8 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
                 if (Year < 2018)
                 {
                     // A reading of 0 never sets a flag. Older Dynapack and Simplo packs use wider
-                    // bands than the general checks: low voltage below 2000, deep discharge from
-                    // 2000 up to 2999.
+                    // bands instead of the general checks: low voltage below 2000, deep discharge
+                    // from 2000 up to 2999.
                     if (BatteryInfo.CellVoltage1 > 0 && BatteryInfo.CellVoltage1 < 2000)
                         BatteryData.LowVoltageDisable = true;
                     if (BatteryInfo.CellVoltage2 > 0 && BatteryInfo.CellVoltage2 < 2000)
@@ -423,6 +427,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
                         BatteryData.DeepDischarge = true;
                     if (BatteryInfo.CellVoltage4 >= 2000 && BatteryInfo.CellVoltage4 < 3000)
                         BatteryData.DeepDischarge = true;
+                    return;
                 }
             }
             else if (PackSupplier == PACK_SUPPLIER.PACK_SUPPLIER_SIMPLO)
@@ -446,6 +451,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
                         BatteryData.DeepDischarge = true;
                     if (BatteryInfo.CellVoltage4 >= 2000 && BatteryInfo.CellVoltage4 < 3000)
                         BatteryData.DeepDischarge = true;
+                    return;
                 }
             }
 

@@ -34,10 +34,10 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
             }
 
             // The digits are stored most-significant first, so bit 0 is the last character. For
-            // example, 6 gives "110" and position 1 gives '1'. A position beyond the highest set
+            // example, 6 gives "110" and position 1 gives 1. A position beyond the highest set
             // bit, or any zero or negative input, yields 0.
             if (position <= (binary_val_ws_rvs.Length) - 1)
-                return binary_val_ws_rvs[((binary_val_ws_rvs.Length) - 1) - position];
+                return binary_val_ws_rvs[((binary_val_ws_rvs.Length) - 1) - position] - '0';
             else
                 return 0;
         }
@@ -95,7 +95,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
         {
             bool bResult = false;
             // The buffer must be exactly 128 bytes, and only its first 4 bytes are written. The
-            // method always returns false, even after it fills the buffer.
+            // method returns true once it fills the buffer.
             if (!string.IsNullOrEmpty(xmlString) && byteInputData.Length == 128)
             {
                 int nCommand = 0x0;
@@ -195,6 +195,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
                 byteInputData[2] = (byte)(0x000000FF & nMinCapacity);
                 // Fast charge is not range-checked; only its low 8 bits are kept.
                 byteInputData[3] = (byte)(0x000000FF & nFastCharge);
+                bResult = true;
             }
 
             return bResult;
@@ -556,11 +557,10 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
 
                                         }
 
-                                        // The second result overwrites the first, so a bad first
-                                        // span is only reported if the second span also fails.
-                                        // Bytes written before a failure stay in place.
-                                        bResult = UpdateByteInputData(index, szStart, szEnd, byteInputData);
-                                        bResult = UpdateByteInputData(index2, szStart2, szEnd2, byteInputData);
+                                        // A bad span of any day makes the result false. Bytes
+                                        // written before or after a failure stay in place.
+                                        bResult &= UpdateByteInputData(index, szStart, szEnd, byteInputData);
+                                        bResult &= UpdateByteInputData(index2, szStart2, szEnd2, byteInputData);
 
                                     }
                                 }
@@ -641,8 +641,8 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
 
                                         }
 
-                                        bResult = UpdateByteInputData(index, szStart, szEnd, byteInputData);
-                                        bResult = UpdateByteInputData(index2, szStart2, szEnd2, byteInputData);
+                                        bResult &= UpdateByteInputData(index, szStart, szEnd, byteInputData);
+                                        bResult &= UpdateByteInputData(index2, szStart2, szEnd2, byteInputData);
 
                                     }
                                 }

@@ -711,8 +711,7 @@ namespace IXVEVO.ZENSANOR.CalraRio
         /// <summary>
         /// Walks root children named strNodeType, then their "Data" children, and reads the STATE
         /// and ADJUSTMENT leaves; element names are case-sensitive except for the leaves. bSuccess
-        /// reflects only the last STATE or ADJUSTMENT leaf parsed, so a bad state followed by a
-        /// good adjustment still counts as success.
+        /// needs at least one such leaf, and any leaf that does not convert makes it false.
         /// </summary>
         private bool ConvertPrivacyPanelStateXmlToDataArray(string xmlString, string strNodeType, byte[] byteInputData)
         {
@@ -723,6 +722,7 @@ namespace IXVEVO.ZENSANOR.CalraRio
             {
                 int state = 0;
                 int adjustment = 0;
+                bool allConverted = true;
 
                 XmlDocument doc = new XmlDocument();
                 // With a null resolver, LoadXml does not fetch external DTDs or entities named in
@@ -746,9 +746,11 @@ namespace IXVEVO.ZENSANOR.CalraRio
                                     {
                                         case "STATE":
                                             bSuccess = ConvertPrivacyPanelStateToInt(nodeChildChild.InnerText, ref state);
+                                            allConverted &= bSuccess;
                                             break;
                                         case "ADJUSTMENT":
                                             bSuccess = ConvertPrivacyPanelAdjustmentToInt(nodeChildChild.InnerText, ref adjustment);
+                                            allConverted &= bSuccess;
                                             break;
                                         default:
                                             break;
@@ -758,6 +760,7 @@ namespace IXVEVO.ZENSANOR.CalraRio
                         }
                     }
                 }
+                bSuccess &= allConverted;
                 if (bSuccess)
                 {
                     // Masking keeps only the low byte. All the codes used fit in one byte, for
