@@ -1172,9 +1172,9 @@ namespace DataCollectionManager
                 }
                 catch (Exception ex)
                 {
+                    Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.BIOSQueryOverallException + ex.Message + MessageResource.ExceptionDetail + ex.StackTrace);
                     // Every exception here comes after the wait, so the mutex is held.
                     myMutex.ReleaseMutex();
-                    Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.BIOSQueryOverallException + ex.Message + MessageResource.ExceptionDetail + ex.StackTrace);
                 }
             }
 
