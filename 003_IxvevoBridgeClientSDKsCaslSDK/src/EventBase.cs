@@ -32,14 +32,16 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK
 
             if (!bIsWmiEventRegistered)
             {
+                // The handler is added first, so an event that arrives as soon as listening starts
+                // is not lost.
+                CaslEventHandler += eventHandler;
+
                 // Registration is fire-and-forget: the listening task is not awaited, so a failure
                 // to start listening is not seen here and the method still returns true.
                 Task.Run<int>(async () =>
                 {
                     return await WMIHelper.StartBiosEventListeningAsync<int>(new RpcProgressCallback(WmiNotificationHandler), nEventId);
                 });
-
-                CaslEventHandler += eventHandler;
 
                 bIsWmiEventRegistered = true;
                 bRet = true;
