@@ -41,8 +41,8 @@ namespace DataCollectionManager
         const int RETRY_TIMER = 900;
         const int ALIVE_NOTICE_INTERVAL = 90;
 
-        string pipeName = MessageResource.supportedPipeName;
-        string BIOSData = MessageResource.BIOSDataStoreKey;
+        string dataStoreQueryMutexName = MessageResource.dataStoreQueryMutexName;
+        string startStopMutexName = MessageResource.startStopMutexName;
         string _clientID = MessageResource.DefaultClientID;
         private bool _IsBatterySupportECPM;
         private bool _IsAdmin;
@@ -306,7 +306,7 @@ namespace DataCollectionManager
         {
             try
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(MessageResource.BatteryDeviceHardwareID);
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(MessageResource.BatteryDeviceQuery);
                 foreach (ManagementObject device in searcher.Get())
                 {
                     // Devices without the property are logged and skipped; the first matching
@@ -566,7 +566,7 @@ namespace DataCollectionManager
                 }
 
                 // A named mutex serializes start and stop across processes that use the same name.
-                using (Mutex mutexCollect = new Mutex(false, BIOSData))
+                using (Mutex mutexCollect = new Mutex(false, startStopMutexName))
                 {
                     if (!mutexCollect.WaitOne())
                     {
@@ -583,7 +583,7 @@ namespace DataCollectionManager
                         if (ret)
                         {
                             //keep event context and batter event context
-                            createPipeServerForDataQuery();
+                            createWmiEventWatcherForDataQuery();
                             ConnectEventHandlersforBatteryEvent();
                             Logger.Instance.WriteLog(ErrorLevel.INFORMATION, MessageResource.StartCollectDataFinished);
                         }
@@ -647,7 +647,7 @@ namespace DataCollectionManager
             {
                 stopAliveNoticeTimer();
                 DisconnectEventHandlersforBatteryEvent();
-                PipeClose();
+                CloseWmiEventWatcher();
 
                 // When other clients still hold a start status, only this client's status is
                 // removed and the EC is left sampling.
@@ -658,7 +658,7 @@ namespace DataCollectionManager
                     return true;
                 }
 
-                using (Mutex mutexCollect = new Mutex(false, BIOSData))
+                using (Mutex mutexCollect = new Mutex(false, startStopMutexName))
                 {
                     if (!mutexCollect.WaitOne())
                     {
@@ -746,7 +746,7 @@ namespace DataCollectionManager
             // read data from the data store
             if (!dataQueryForBios(false))
             {
-                Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.ECPMWriteFailed);
+                Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.DataStoreReadFailed);
             }
 
             // stop the alive notice timer
@@ -889,9 +889,9 @@ namespace DataCollectionManager
         }
 
         /// <summary>
-        /// close pipe server received by data query
+        /// close the WMI event watcher of the data store
         /// </summary>
-        private void PipeClose()
+        private void CloseWmiEventWatcher()
         {
             try
             {
@@ -907,11 +907,11 @@ namespace DataCollectionManager
             }
             catch (Exception ex)
             {
-                Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.ExceptionPipeClose + ex.Message + MessageResource.ExceptionDetail + ex.StackTrace);
+                Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.ExceptionEventWatcherClose + ex.Message + MessageResource.ExceptionDetail + ex.StackTrace);
             }
         }
 
-        private void createPipeServerForDataQuery()
+        private void createWmiEventWatcherForDataQuery()
         {
             // A watcher that already exists is kept, so repeated starts do not subscribe twice.
             if (_wmiEventWatcher != null)
@@ -947,7 +947,7 @@ namespace DataCollectionManager
             }
             catch (Exception ex)
             {
-                Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.ExceptionPipeServer + ex.Message + MessageResource.ExceptionDetail + ex.StackTrace);
+                Logger.Instance.WriteLog(ErrorLevel.ERROR, MessageResource.ExceptionEventWatcherStart + ex.Message + MessageResource.ExceptionDetail + ex.StackTrace);
             }
         }
 
@@ -976,8 +976,7 @@ namespace DataCollectionManager
                             // the read returned.
                             dataSize = 4065;
 
-                            string strTest = BitConverter.ToString(valueOutArray);
-                            Logger.Instance.WriteLog(ErrorLevel.DEBUG, strTest);
+                            Logger.Instance.WriteLog(ErrorLevel.DEBUG, BitConverter.ToString(valueOutArray));
                             int nStatus = System.Convert.ToInt32(valueOutArray[0]); //Carbon: the 1st byte is status; CPM: it is data too
                             if (nStatus == 0)
                             {
@@ -1038,8 +1037,6 @@ namespace DataCollectionManager
                         {
                             break;
                         }
-
-                        string strTest = BitConverter.ToString(bTlvTypeBuffer);
 
                         DataType dataType = (DataType)bTlvTypeBuffer[0];
 
@@ -1128,7 +1125,7 @@ namespace DataCollectionManager
         {
             // A named mutex keeps timer, event and battery reads from reading and inserting the
             // store at the same time.
-            using (Mutex myMutex = new Mutex(false, pipeName))
+            using (Mutex myMutex = new Mutex(false, dataStoreQueryMutexName))
             {
                 try
                 {

@@ -9,12 +9,12 @@ namespace DataCollectionManager
     internal static class MessageResource
     {
         // Named mutexes: data store reads, and collector start/stop.
-        internal const string supportedPipeName = "IxvevoTelemetryDataStoreQuery";
-        internal const string BIOSDataStoreKey = "IxvevoTelemetryCollectorStartStop";
+        internal const string dataStoreQueryMutexName = "IxvevoTelemetryDataStoreQuery";
+        internal const string startStopMutexName = "IxvevoTelemetryCollectorStartStop";
         internal const string DefaultClientID = "DefaultClient";
 
         // WMI: the battery device, its hardware ids and the id of a battery with EC power data.
-        internal const string BatteryDeviceHardwareID = "SELECT * FROM Win32_PnPEntity WHERE PNPClass='Battery'";
+        internal const string BatteryDeviceQuery = "SELECT * FROM Win32_PnPEntity WHERE PNPClass='Battery'";
         internal const string BatteryDeviceProperties = "HardwareID";
         internal const string BatteryDeviceHardwareID_Azalea = @"ACPI\IXV0C0A";
         internal const string LocalServerName = ".";
@@ -92,12 +92,12 @@ namespace DataCollectionManager
         internal const string BatteryAndPercent = ", ";
         internal const string BatteryRemainDone = "% remaining: reading the data store.";
         internal const string AliveNoticeTimerEvent = "Alive notice timer: reading the data store.";
-        internal const string ECPMWriteFailed = "Reading the data store failed.";
+        internal const string DataStoreReadFailed = "Reading the data store failed.";
         internal const string WMIMightLostEventHappens = "No data store event for a long time; reading the data store.";
 
         internal const string ExceptionDetail = " Detail: ";
-        internal const string ExceptionPipeClose = "Closing the data store event watcher failed: ";
-        internal const string ExceptionPipeServer = "Starting the data store event watcher failed: ";
+        internal const string ExceptionEventWatcherClose = "Closing the data store event watcher failed: ";
+        internal const string ExceptionEventWatcherStart = "Starting the data store event watcher failed: ";
         internal const string WmiEventArrived = "Data store event arrived.";
         internal const string ESFDataTrefRead = "The battery keeps its ECPM data itself; the data store is not read.";
         internal const string ECStatusFailedToRead = "Data store status byte ";
