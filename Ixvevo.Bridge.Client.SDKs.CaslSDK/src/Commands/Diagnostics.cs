@@ -86,7 +86,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
             {
                 Task<JObject> task = Task.Run(async () =>
                 {
-                    return await WMISDK.WMIHelper.ExecuteBiosWmiCommandAsync(1, 16, 0, null, 128);
+                    return await WMISDK.WMIHelper.ExecuteBiosWmiCommandAsync(Constants.BIOS_COMMAND_READ, 16, 0, null, 128);
                 });
 
                 task.Wait();
@@ -213,8 +213,8 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 if (CaslSdkHelper.eBiosFeatureWareantyYearDigits != InitializationType.NotInitialized)
                 {
 
-                    int reservedPacket = 2;  //Write command!
-                    int reqPacket = 16;  //Warranty Query!
+                    int command = Constants.BIOS_COMMAND_WRITE;
+                    int sourceId = 16;  //Warranty Query!
                     int inputDataSize = 0;
                     byte[] InputData = null;
                     int returnDataSize = 0;
@@ -239,7 +239,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                     {
                         Task<JObject> task = Task.Run(async () =>
                         {
-                            return await WMISDK.WMIHelper.ExecuteBiosWmiCommandAsync(reservedPacket, reqPacket, inputDataSize, InputData, returnDataSize);
+                            return await WMISDK.WMIHelper.ExecuteBiosWmiCommandAsync(command, sourceId, inputDataSize, InputData, returnDataSize);
                         });
 
                         task.Wait();
@@ -271,7 +271,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 Task<JObject> task = Task.Run(async () =>
                 {
                     // The read requests 4 bytes back, which ConvertByteToWord turns into the mask.
-                    return await WMISDK.WMIHelper.ExecuteBiosWmiCommandAsync(1, 31, 0, null, 4);
+                    return await WMISDK.WMIHelper.ExecuteBiosWmiCommandAsync(Constants.BIOS_COMMAND_READ, 31, 0, null, 4);
                 });
 
                 task.Wait();
@@ -299,7 +299,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
             {
                 Task<JObject> task = Task.Run(async () =>
                 {
-                    return await WMISDK.WMIHelper.ExecuteBiosWmiCommandAsync(1, 43, 0, null, 4);
+                    return await WMISDK.WMIHelper.ExecuteBiosWmiCommandAsync(Constants.BIOS_COMMAND_READ, 43, 0, null, 4);
                 });
 
                 task.Wait();
@@ -334,7 +334,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                     // bytes and expects no data back.
                     CaslSdkHelper.ConvertWordToBytes(ulBatteryChargeControlOverride, data);
 
-                    return await WMIHelper.ExecuteBiosWmiCommandAsync(2, 43, 4, data, _data_size);
+                    return await WMIHelper.ExecuteBiosWmiCommandAsync(Constants.BIOS_COMMAND_WRITE, 43, 4, data, _data_size);
 
                 });
 
@@ -368,7 +368,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
 
                     CaslSdkHelper.ConvertWordToBytes(ulBatteryChargeControl, data);
 
-                    return await WMIHelper.ExecuteBiosWmiCommandAsync(2, 31, 4, data, _data_size);
+                    return await WMIHelper.ExecuteBiosWmiCommandAsync(Constants.BIOS_COMMAND_WRITE, 31, 4, data, _data_size);
 
                 });
 
@@ -394,8 +394,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
 
             try
             {
-                List<string> values = new List<string>();
-                values = await SMBiosHelper.ReadString(0, TYPE_2_BIOS_VERSION_INDEX);
+                List<string> values = await SMBiosHelper.ReadString(0, TYPE_2_BIOS_VERSION_INDEX);
                 if (values.Count > 0)
                 {
                     BIOSVersion = values[0];
@@ -417,8 +416,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
 
             try
             {
-                List<string> values = new List<string>();
-                values = await SMBiosHelper.ReadString(1, TYPE_2_PRODUCT_NAME_INDEX);
+                List<string> values = await SMBiosHelper.ReadString(1, TYPE_2_PRODUCT_NAME_INDEX);
                 if (values.Count > 0)
                 {
 
@@ -441,10 +439,9 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
 
             try
             {
-                List<string> values = new List<string>();
                 // This passes the product-name index constant. Both constants are 5, so the call
                 // is the same as with the BIOS-version index.
-                values = await SMBiosHelper.ReadString(2, TYPE_2_PRODUCT_NAME_INDEX);
+                List<string> values = await SMBiosHelper.ReadString(2, TYPE_2_PRODUCT_NAME_INDEX);
                 if (values.Count > 0)
                 {
                     SystemID = values[0];
@@ -466,8 +463,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
 
             try
             {
-                List<string> values = new List<string>();
-                values = await SMBiosHelper.ReadString(1, TYPE_2_FAMILY_NAME_INDEX);
+                List<string> values = await SMBiosHelper.ReadString(1, TYPE_2_FAMILY_NAME_INDEX);
                 if (values.Count > 0)
                 {
                     // Only the text before the first space is kept, and it is uppercased so that

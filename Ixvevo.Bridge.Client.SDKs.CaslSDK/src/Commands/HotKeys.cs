@@ -24,7 +24,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 // Query Single Scan Code
                 var task = Task.Run(async () =>
                 {
-                    int command = 1;
+                    int command = Constants.BIOS_COMMAND_READ;
                     int sourceId = 9;
                     int inparams = 0;
                     byte[] inbuffer = null;
@@ -49,10 +49,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 // without reading returnData.
                 if (queryResult["returnCode"].ToObject<int>() == 0)
                 {
-                    byte[] outdata = new byte[4];
-                    // The result comes from returnData, so the 4-byte array allocated above is
-                    // replaced.
-                    outdata = queryResult["returnData"].ToObject<byte[]>();
+                    byte[] outdata = queryResult["returnData"].ToObject<byte[]>();
 
                     status = CaslSdkHelper.ConvertByteToWord(outdata, ref ulSingleScanCode);
                 }
@@ -95,7 +92,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 // Set Single Scan Code
                 var task = Task.Run(async () =>
                 {
-                    int command = 2;
+                    int command = Constants.BIOS_COMMAND_WRITE;
                     int sourceId = 9;
                     // The input size of 4 must match the 4-byte buffer filled below, and no output
                     // is requested.
@@ -139,7 +136,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 // Query Output Key Value
                 var task = Task.Run(async () =>
                 {
-                    int command = 1;
+                    int command = Constants.BIOS_COMMAND_READ;
                     int sourceId = 10;
                     int inparams = 0;
                     byte[] inbuffer = null;
@@ -159,8 +156,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 var queryResult = task.Result;
                 if (queryResult["returnCode"].ToObject<int>() == 0)
                 {
-                    byte[] outdata = new byte[4];
-                    outdata = queryResult["returnData"].ToObject<byte[]>();
+                    byte[] outdata = queryResult["returnData"].ToObject<byte[]>();
 
                     status = CaslSdkHelper.ConvertByteToWord(outdata, ref ulLastHotKey);
                 }

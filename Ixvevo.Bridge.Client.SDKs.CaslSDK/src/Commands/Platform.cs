@@ -131,8 +131,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                     bSupported = true;
 
                     // Get outdata from queryResult
-                    byte[] outdata = new byte[0x80];
-                    outdata = queryResult["returnData"].ToObject<byte[]>();
+                    byte[] outdata = queryResult["returnData"].ToObject<byte[]>();
 
                     // Checking number of ports
                     int numOfPorts = 0xff & outdata[0];
@@ -204,8 +203,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 if (queryResult["returnCode"].ToObject<int>() == 0)
                 {
                     // Get outdata from queryResult
-                    byte[] outdata = new byte[0x80];
-                    outdata = queryResult["returnData"].ToObject<byte[]>();
+                    byte[] outdata = queryResult["returnData"].ToObject<byte[]>();
 
                     // Layout: byte 0 is the port count, byte 1 is the size of each port record,
                     // and the records start at offset 2.

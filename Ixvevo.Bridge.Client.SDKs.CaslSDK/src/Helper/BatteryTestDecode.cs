@@ -155,7 +155,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
         public PACK_SUPPLIER BatteryGetPackSupplier(string Manufacturer)
         {
             PACK_SUPPLIER PackSupplier = PACK_SUPPLIER.PACK_SUPPLIER_MAX;
-            if (Char.IsDigit(Manufacturer, 0) && Char.IsDigit(Manufacturer, 1) && Char.IsDigit(Manufacturer, 2) && Manufacturer[3] == '-' && isPackSupplierValid(char.Parse(Manufacturer.Substring(4, 1))))
+            if (Char.IsDigit(Manufacturer, 0) && Char.IsDigit(Manufacturer, 1) && Char.IsDigit(Manufacturer, 2) && Manufacturer[3] == '-' && isPackSupplierValid(Manufacturer[4]))
             {
                 if (Manufacturer[4] == '1') PackSupplier = PACK_SUPPLIER.PACK_SUPPLIER_SIMPLO;
                 else if (Manufacturer[4] == '2') PackSupplier = PACK_SUPPLIER.PACK_SUPPLIER_DYNAPACK;
@@ -260,12 +260,12 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
 
             for (i = 0; i < SerialNumber.Length; i++)
             {
-                if (!(char.Parse(SerialNumber.Substring(i, 1)).Equals(' ') ||
-                    char.Parse(SerialNumber.Substring(i, 1)).Equals('\t') ||
-                    char.Parse(SerialNumber.Substring(i, 1)).Equals('\n') ||
-                    char.Parse(SerialNumber.Substring(i, 1)).Equals('\r') ||
-                    char.Parse(SerialNumber.Substring(i, 1)).Equals('\f') ||
-                    char.Parse(SerialNumber.Substring(i, 1)).Equals('\v'))) continue;
+                if (!(SerialNumber[i].Equals(' ') ||
+                    SerialNumber[i].Equals('\t') ||
+                    SerialNumber[i].Equals('\n') ||
+                    SerialNumber[i].Equals('\r') ||
+                    SerialNumber[i].Equals('\f') ||
+                    SerialNumber[i].Equals('\v'))) continue;
 
                 // The date occupies the ten characters after the whitespace, so index i + 10 must
                 // exist. For " 2019/05/21" (length 11) the space is at 0, and 10 < 11 passes.
@@ -295,12 +295,12 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
                 // Try other battery date formats
                 for (i = 0; i < SerialNumber.Length; i++)
                 {
-                    if (!(char.Parse(SerialNumber.Substring(i, 1)).Equals(' ') ||
-                        char.Parse(SerialNumber.Substring(i, 1)).Equals('\t') ||
-                        char.Parse(SerialNumber.Substring(i, 1)).Equals('\n') ||
-                        char.Parse(SerialNumber.Substring(i, 1)).Equals('\r') ||
-                        char.Parse(SerialNumber.Substring(i, 1)).Equals('\f') ||
-                        char.Parse(SerialNumber.Substring(i, 1)).Equals('\v'))) continue;
+                    if (!(SerialNumber[i].Equals(' ') ||
+                        SerialNumber[i].Equals('\t') ||
+                        SerialNumber[i].Equals('\n') ||
+                        SerialNumber[i].Equals('\r') ||
+                        SerialNumber[i].Equals('\f') ||
+                        SerialNumber[i].Equals('\v'))) continue;
                     if (i + 10 >= SerialNumber.Length) break;
 
                     // MM/DD/YYYY

@@ -999,13 +999,13 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
             {
                 Task<JObject> biosSetting = Task.Run<JObject>(async () =>
                 {
-                    int type = 1;
-                    int sel = 13;
-                    int input2 = 0;
-                    byte[] input1 = null;
-                    int outsize = 128;
+                    int command = Constants.BIOS_COMMAND_READ;
+                    int sourceId = Constants.BIOS_SOURCE_FEATURE_FLAGS;
+                    int inparams = 0;
+                    byte[] inbuffer = null;
+                    int outbuffersize = 128;
 
-                    return await WMIHelper.ExecuteBiosWmiCommandAsync(type, sel, input2, input1, outsize);
+                    return await WMIHelper.ExecuteBiosWmiCommandAsync(command, sourceId, inparams, inbuffer, outbuffersize);
                 });
 
                 // This blocks the calling thread until the WMI query finishes. Any fault inside
@@ -1015,8 +1015,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
                 int nResult = biosSetting.Result["returnCode"].ToObject<int>();
                 if (nResult == 0)
                 {
-                    byte[] arrayData = new byte[128];
-                    arrayData = biosSetting.Result["returnData"].ToObject<byte[]>();
+                    byte[] arrayData = biosSetting.Result["returnData"].ToObject<byte[]>();
 
                     // Bit 4 of byte 1 of the returned data flags the four-digit year format. The
                     // method does not set eBiosFeatureWareantyYearDigits itself; the caller must
