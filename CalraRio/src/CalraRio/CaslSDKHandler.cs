@@ -736,7 +736,7 @@ namespace CalraRio
                         if (bRetValue)
                         {
                             // Array location 0 always contains the state.
-                            iStatus = (int)outputData[0];
+                            iStatus = outputData[0];
 
                             // The converter writes only bytes 0 and 1, the state and the
                             // adjustment. Bytes 2 and 3 keep the zeros from allocation and always

@@ -1835,9 +1835,9 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 }
 
                 BatteryTestWriteLog("Battery Test Results: \n");
-                BatteryTestWriteLog("  **uiOverallTestResult: " + ((int)BatteryResults.uiOverallTestResult).ToString() + "\n");
-                BatteryTestWriteLog("  **uiLogicTestResult: " + ((int)BatteryResults.uiLogicTestResult).ToString() + "\n");
-                BatteryTestWriteLog("  **uiChargeTestResult: " + ((int)BatteryResults.uiChargeTestResult).ToString() + "\n");
+                BatteryTestWriteLog("  **uiOverallTestResult: " + BatteryResults.uiOverallTestResult.ToString() + "\n");
+                BatteryTestWriteLog("  **uiLogicTestResult: " + BatteryResults.uiLogicTestResult.ToString() + "\n");
+                BatteryTestWriteLog("  **uiChargeTestResult: " + BatteryResults.uiChargeTestResult.ToString() + "\n");
 
 
                 BatteryVariables.BatteryIndex = byteBatteryIndex;
@@ -1862,7 +1862,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Commands
                 //BatteryVariables.Batt_Ltemp: determined above.
 
                 BatteryTestWriteLog("Battery Debug Variables: \n");
-                BatteryTestWriteLog("BatteryIndex: " + ((int)BatteryVariables.BatteryIndex).ToString() + "\n");
+                BatteryTestWriteLog("BatteryIndex: " + BatteryVariables.BatteryIndex.ToString() + "\n");
                 BatteryTestWriteLog("WarrantyLength: " + BatteryVariables.WarrantyLength.ToString() + "\n");
                 BatteryTestWriteLog("CalibrationType: " + BatteryVariables.CalibrationType.ToString() + "\n");
                 BatteryTestWriteLog("ChargeControlSupported: " + ((int)BatteryVariables.ChargeControlSupported).ToString() + "\n");

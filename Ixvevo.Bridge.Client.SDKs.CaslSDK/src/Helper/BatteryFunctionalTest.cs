@@ -141,7 +141,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
                     {
                         return (ushort)BatteryTestResults.BATT_TEST_TRICKLE_OVERCHARGE;
                     }
-                    return (ushort)0;
+                    return 0;
                 }
             }
 
@@ -587,7 +587,7 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
                                                       bool ChargeTest, bool BatteryCharge, bool TempCharge,
                                                       bool DeepDischarge, bool FullCharge,ushort BatteryCount)
         {
-            ushort errCode = (ushort) 0xFF;
+            ushort errCode = 0xFF;
 
             BatteryTestDecode BattDecode = new BatteryTestDecode();
 

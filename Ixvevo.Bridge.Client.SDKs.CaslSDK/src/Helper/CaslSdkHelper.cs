@@ -956,13 +956,13 @@ namespace Ixvevo.Bridge.Client.SDKs.CaslSDK.Helper
 
                 // Builds a little-endian 32-bit value from bytes 0..3. Byte 3 ends up most
                 // significant, so {0x01,0,0,0} gives 1.
-                ulWord = (UInt64)arrayData[3];
+                ulWord = arrayData[3];
                 ulWord = ulWord << 8;
-                ulWord = ulWord | (UInt64)arrayData[2];
+                ulWord = ulWord | arrayData[2];
                 ulWord = ulWord << 8;
-                ulWord = ulWord | (UInt64)arrayData[1];
+                ulWord = ulWord | arrayData[1];
                 ulWord = ulWord << 8;
-                ulWord = ulWord | (UInt64)arrayData[0];
+                ulWord = ulWord | arrayData[0];
 
                 bResult = true;
             }

@@ -492,7 +492,7 @@ namespace IXVEVO.ZENSANOR.CalraRio
                         {
                             // Only byte 0, the state, is returned. Byte 1 holds the adjustment,
                             // and bytes 2 and 3 are never written by the parser, so they stay 0.
-                            nStatus = (int)inputData[0];
+                            nStatus = inputData[0];
                             Log.Info("privacyPanel.GetState                 : Return Status = " + retValue.ToString() +
                                                                        " Privacy Panel Status = " + nStatus.ToString() +
                                                                        " outputData[0] = " + inputData[0].ToString() +
